@@ -56,6 +56,9 @@ namespace ValheimChestChain
             TryPatch(typeof(Container_Awake_LabelPatch));
             TryPatch(typeof(Container_OnDestroyed_LabelPatch));
             TryPatch(typeof(Container_GetHoverName_Patch));
+            TryPatch(typeof(InventoryGrid_OnLeftClick_Patch));
+            TryPatch(typeof(KeyboardMouseSettings_SetupKeys_Patch));
+            TryPatch(typeof(KeyboardMouseSettings_UpdateBindings_Patch));
             // The label component must live on the plugin object, because Notify finds it through
             // Instance.GetComponent.
             gameObject.AddComponent<ChestSurfaceLabels>();
@@ -66,7 +69,7 @@ namespace ValheimChestChain
                 onLink: ChestLinkService.TryToggleLink,
                 onUnlink: ChestLinkService.TryUnlinkCurrent,
                 onShowLink: ChestLinkService.ShowCurrentLink,
-                onLockToggle: LockService.TryToggleHovered);
+                onLockItem: LockService.TryToggleHovered);
 
             Jotunn.Logger.LogInfo(PluginName + " " + PluginVersion + " loaded");
         }

@@ -11,7 +11,7 @@ namespace ValheimChestChain.Patches
         private static bool Prefix(InventoryGrid __instance, UIInputHandler clickHandler)
         {
             // Either Alt key works; without one the click runs unchanged.
-            if (!Input.GetKey(KeyCode.LeftAlt) && !Input.GetKey(KeyCode.RightAlt))
+            if (!UnityEngine.Input.GetKey(KeyCode.LeftAlt) && !UnityEngine.Input.GetKey(KeyCode.RightAlt))
                 return true;
 
             // Only the player's own grid is handled; Alt-clicks in a container grid fall through
