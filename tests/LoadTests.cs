@@ -7,7 +7,7 @@ public class LoadTests
     [Fact]
     public void Load_AppliesEveryPatchBuildsTheWorldAndUnpatchesOnDestroy()
     {
-        var world = new World();
+        using var world = new World();
         Assert.Equal(8, Regex.Matches(world.Output, @"^\[Info\] Harmony patch OK: \w+", RegexOptions.Multiline).Count);
         Assert.Contains("[Info] ValheimChestChain 0.1.8 loaded", world.Output);
 
