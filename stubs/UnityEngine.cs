@@ -17,7 +17,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None, Space, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        LeftAlt, RightAlt, LeftControl, RightControl, LeftShift, RightShift
+        LeftAlt, RightAlt, LeftControl
     }
 
     public class Object
@@ -357,7 +357,6 @@ namespace UnityEngine
         internal static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         internal Vector3 normalized => this * (1f / MathF.Sqrt(sqrMagnitude));
-        public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
     }
 
     public struct Quaternion
