@@ -72,7 +72,7 @@ public sealed class Host : IDisposable
             case "open": InventoryGui.instance.m_currentContainer = _chests[a[1]]; break;
             case "close": InventoryGui.instance.m_currentContainer = null; break;
             case "look": Player.m_hovering = a[1] == "none" ? null : _chests[a[1]].transform.Find("body").gameObject; break;
-            case "hover": Grid.m_hovered = Slot(a[1], a[2]); break;
+            case "hover": Grid.m_hovered = Slot(int.Parse(a[1]), int.Parse(a[2])); break;
             case "key":
                 var key = Enum.Parse<KeyCode>(a[1]);
                 Input.SetKey(key, true);
@@ -82,7 +82,7 @@ public sealed class Host : IDisposable
             case "click":
                 bool alt = a.Length > 3 && a[3] == "alt";
                 Input.SetKey(KeyCode.LeftAlt, alt);
-                Grid.OnLeftClick(Slot(a[1], a[2]).m_go.GetComponent<UIInputHandler>());
+                Grid.OnLeftClick(Slot(int.Parse(a[1]), int.Parse(a[2])).m_go.GetComponent<UIInputHandler>());
                 Input.SetKey(KeyCode.LeftAlt, false);
                 break;
             case "type": TextInput.instance.OnEnter(line.Trim().Length > 4 ? line.TrimStart().Substring(5) : ""); break;
@@ -110,10 +110,7 @@ public sealed class Host : IDisposable
         };
     }
 
-    private InventoryElement Slot(string x, string y)
-    {
-        return Grid.m_elements.First(e => e.Position.x == int.Parse(x) && e.Position.y == int.Parse(y));
-    }
+    private InventoryElement Slot(int x, int y) => Grid.m_elements.First(e => e.Position.x == x && e.Position.y == y);
 
     /// <summary>chest ID PREFAB X Z [private] [ITEM COUNT]...: a body (with the collider) and a lid, 4x1 slots.</summary>
     private void AddChest(string[] a)
@@ -174,8 +171,7 @@ public sealed class Host : IDisposable
     {
         foreach (ItemDrop.ItemData item in Player.GetInventory().GetAllItems().OrderBy(i => i.m_gridPos.y).ThenBy(i => i.m_gridPos.x))
         {
-            Transform badge = Grid.m_elements.First(e => e.Position.x == item.m_gridPos.x && e.Position.y == item.m_gridPos.y)
-                .m_icon.transform.Find("ChestChainLock");
+            Transform badge = Slot(item.m_gridPos.x, item.m_gridPos.y).m_icon.transform.Find("ChestChainLock");
             _out.WriteLine($"bag {item.m_gridPos.x},{item.m_gridPos.y}: {item.m_shared.m_name} {item.m_stack}"
                 + (item.m_equipped ? " equipped" : "")
                 + (InventoryUtil.IsCustomLocked(item) ? " locked" : "")
