@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +42,11 @@ public class NameTests
         string shown = world.Run("show");
         Assert.Contains("label Store on lid, shown", shown);
         Assert.Contains("label Ores on front, shown", shown);
+        // TextMeshPro is read from its -Z side, so its Z axis must point into the chest: down on the
+        // lid, where 2(yz - wx) = -1, and to -Z on the front (at max z), where 1 - 2(x² + y²) = -1.
+        Quaternion lid = world.Host.Chest("A").GetComponentsInChildren<TextMeshPro>(true)[0].transform.localRotation;
+        Quaternion front = world.Host.Chest("B").GetComponentsInChildren<TextMeshPro>(true)[0].transform.localRotation;
+        Assert.True(lid.y * lid.z - lid.w * lid.x < 0 && front.x * front.x + front.y * front.y > 0.5f);
         Assert.Contains("label Store on lid, hidden", world.Run("move 100 0", "wait 1", "show"));
         Assert.Contains("label Store on lid, shown", world.Run("move 0 0", "wait 1", "show"));
         Assert.Contains("chest A: empty | next - | name - | hover A | label none", world.Run("open A", "key N", "type", "show"));

@@ -272,8 +272,8 @@ namespace ValheimChestChain.UI
                     merged.center.x,
                     merged.max.y + 0.012f,
                     merged.center.z);
-                // Makes the text lie flat, facing up.
-                localRot = Quaternion.LookRotation(Vector3.up, Vector3.back);
+                // Makes the text lie flat, facing up (its readable side is -Z).
+                localRot = Quaternion.LookRotation(Vector3.down, Vector3.back);
                 size = new Vector2(
                     Mathf.Clamp(merged.size.x * 0.7f, 0.35f, 1.3f),
                     Mathf.Clamp(merged.size.z * 0.42f, 0.16f, 0.55f));
@@ -284,7 +284,8 @@ namespace ValheimChestChain.UI
                 merged.center.x,
                 merged.min.y + merged.size.y * 0.38f,
                 merged.max.z + 0.012f);
-            localRot = Quaternion.identity;
+            // Turns the readable side (-Z) out of the front face.
+            localRot = Quaternion.LookRotation(Vector3.back, Vector3.up);
             size = new Vector2(
                 Mathf.Clamp(merged.size.x * 0.62f, 0.35f, 1.2f),
                 Mathf.Clamp(merged.size.y * 0.22f, 0.12f, 0.32f));
