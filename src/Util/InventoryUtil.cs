@@ -119,19 +119,7 @@ namespace ValheimChestChain.Util
                     incoming = remaining;
                     if (incoming <= 0) break;
                 }
-                else
-                {
-                    // Merge was refused — fall back to adjusting the stacks directly
-                    existing.m_stack += toTransfer;
-                    item.m_stack -= toTransfer;
-                    movedAmount += toTransfer;
-                    // An emptied stack must be removed so no zero-count item stays in the bag.
-                    if (item.m_stack <= 0)
-                    {
-                        source.RemoveItem(item);
-                        break;
-                    }
-                }
+                // A refused merge is left as the game decided; the next matching stack is tried.
             }
 
             // Changed() only runs after a real move, to avoid needless UI and sync updates.
