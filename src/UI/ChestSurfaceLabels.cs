@@ -33,7 +33,7 @@ namespace ValheimChestChain.UI
         }
 
         /// <summary>
-        /// Slots are never removed, including for destroyed containers.
+        /// Slots of destroyed or unloaded containers are dropped each tick.
         /// </summary>
         private readonly List<Slot> _slots = new List<Slot>(64);
 
@@ -74,6 +74,7 @@ namespace ValheimChestChain.UI
 
             Vector3 pos = player.transform.position;
             float limit = NearDistance * NearDistance;
+            _slots.RemoveAll(s => s.Container == null);
 
             // Walks backwards so RemoveAt on destroyed containers does not skip entries.
             for (int i = Registered.Count - 1; i >= 0; i--)
