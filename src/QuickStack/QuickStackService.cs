@@ -39,10 +39,10 @@ namespace ValheimChestChain.QuickStack
 
                 // Expand from every nearby seed; containers already visited for this stack are skipped.
                 var processed = new HashSet<ZDOID>();
-                foreach (Container rawSeed in seeds)
+                foreach (Container seed in seeds)
                 {
                     if (!playerInventory.ContainsItem(item) || item.m_stack <= 0) break;
-                    List<Container> expanded = ChestLinkStore.ExpandChain(rawSeed);
+                    List<Container> expanded = ChestLinkStore.ExpandChain(seed);
                     foreach (Container container in expanded)
                     {
                         if (!playerInventory.ContainsItem(item) || item.m_stack <= 0) break;
@@ -111,17 +111,17 @@ namespace ValheimChestChain.QuickStack
 
         private static List<Container> FindSeedContainers(List<Container> nearby, ItemDrop.ItemData item, Player player)
         {
-            var sync = new List<Container>();
+            var seeds = new List<Container>();
 
             foreach (Container candidate in nearby)
             {
                 if (!ContainerFinder.CanModify(candidate, player)) continue;
                 Inventory inv = candidate.GetInventory();
                 if (InventoryUtil.ContainerHasMatchingItem(inv, item))
-                    sync.Add(candidate);
+                    seeds.Add(candidate);
             }
 
-            return sync;
+            return seeds;
         }
     }
 }
