@@ -68,7 +68,7 @@ namespace ValheimChestChain.Input
             };
             // This id is the group the buttons are registered under; they are read back only by
             // their names.
-            InputManager.Instance.AddButton("com.valbetro.valheimchestchain", buttonConfig);
+            InputManager.Instance.AddButton(ChestChainPlugin.PluginGUID, buttonConfig);
             _buttons.Add(buttonConfig);
         }
     }

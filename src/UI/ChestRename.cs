@@ -24,7 +24,7 @@ namespace ValheimChestChain.UI
             TextInput.instance.RequestText(
                 new Receiver(container),
                 "Имя сундука",
-                20);
+                ChestNameStore.MaxLength);
         }
 
         private static Container CurrentContainer()
