@@ -112,12 +112,11 @@ namespace ValheimChestChain.Linking
         /// </summary>
         private static bool IsValidLinkTarget(Container container)
         {
-            Player localPlayer = Player.m_localPlayer;
             return container != null
                 && container.m_nview != null
                 && container.m_nview.IsValid()
                 && container.GetInventory() != null
-                && localPlayer != null
+                && Player.m_localPlayer != null
                 && Game.instance != null
                 && container.CheckAccess(Game.instance.GetPlayerProfile().GetPlayerID());
         }

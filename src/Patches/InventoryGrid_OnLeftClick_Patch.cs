@@ -37,7 +37,7 @@ namespace ValheimChestChain.Patches
             MessageUtil.Center(locked ? "Item unlocked for Quick Stack" : "Item locked for Quick Stack");
             // Returning false skips the original OnLeftClick, so the Alt-click never picks up or
             // moves the item.
-            return false; // bloquea la lógica por defecto de Valheim
+            return false;
         }
     }
 }

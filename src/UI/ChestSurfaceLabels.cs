@@ -91,8 +91,7 @@ namespace ValheimChestChain.UI
                     continue;
                 }
 
-                string name = ChestNameStore.Get(container);
-                Apply(slot, container, name);
+                Apply(slot, container, ChestNameStore.Get(container));
             }
         }
 
